@@ -37,7 +37,7 @@ internal static class Talk
     /// column and divider persist while their parent box stays the same. sep and spacer are
     /// destroyed and recreated for each new set of choices.
     /// </summary>
-    static RectTransform column, divider, sep, current, spacer, questItems; static Button leaveBtn;
+    internal static RectTransform column, divider, sep, current, spacer, questItems; static Button leaveBtn;
     /// <summary>
     /// Holds the first parent node seen after a dialogue starts, so a later return to that menu is
     /// recognised as the NPC's main menu.

@@ -1,0 +1,18 @@
+using System.IO;
+using Xunit;
+
+namespace BetterUI.Tests
+{
+    public class LoadTests
+    {
+        [Fact]
+        public void Load_binds_seven_settings_and_logs()
+        {
+            var g = new Game();
+            Assert.Contains("Makeover loaded.", g.Out.ToString());
+            var cfg = File.ReadAllText(g.CfgPath);
+            foreach (var s in new[] { "1. Main menu", "2. Runs", "3. Talking", "4. Quests", "5. Recipes", "6. Options screen", "7. Startup" })
+                Assert.Contains($"[{s}]", cfg);
+        }
+    }
+}
