@@ -42,7 +42,7 @@ namespace LorbeRa.BetterUI
             if (QuestsOn.Value) Quests.Apply();
             if (RecipesOn.Value) Recipes.Apply();
             if (OptionsOn.Value) Options.Apply();
-            SkipIntro.Apply();
+            if (StartupOn.Value) SkipIntro.Apply();
             Log.LogInfo("Makeover loaded.");
         }
     }
