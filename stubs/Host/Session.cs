@@ -26,6 +26,9 @@ namespace Host
         public readonly DialogController Dialog;
         public readonly OptionsScreen Options;
         public readonly MultipleChoiceRequest Hub;
+        public readonly MainMenuScreen Menu;
+        public readonly RunSelectScreen RunSelect;
+        public readonly GameBoot Boot;
         readonly Speakable npc;
         readonly Dictionary<string, CraftingStation> stations = new Dictionary<string, CraftingStation>();
         readonly Dictionary<string, ItemDefinition> items = new Dictionary<string, ItemDefinition>();
@@ -93,8 +96,23 @@ namespace Host
             {
                 name = o.name, rows = o.rows.Select(r => (r.title, r.slider)).ToList(),
             }).ToList());
+            // The front end: the saved runs, the main menu (off until the game has started) and the run cards.
+            SaveSystem.runs.Clear();
+            SaveSystem.loaded = null;
+            foreach (var r in world.runs) SaveSystem.runs.Add(new RunSave { name = r.name, place = r.place, placePicture = Blank(r.place) });
+            Blank("Icon_Bin");
+            Blank("Logo_Sulfur");
             var menu = Prefab.Stretch("MainMenu", canvas);
             menu.SetAsFirstSibling();
+            Menu = menu.gameObject.AddComponent<MainMenuScreen>();
+            Menu.options = Options;
+            Menu.runSelect = RunSelect = Prefab.Stretch("RunSelect", canvas).gameObject.AddComponent<RunSelectScreen>();
+            RunSelect.gameObject.SetActive(false);
+            menu.gameObject.SetActive(false);
+            Boot = Prefab.Stretch("Boot", canvas).gameObject.AddComponent<GameBoot>();
+            Boot.mainMenu = Menu;
+            Boot.intro = Prefab.Stretch("Intro", Boot.transform).gameObject;
+            Boot.intro.SetActive(false);
         }
 
         static Sprite Blank(string name) => Sprite.Create(new Texture2D(4, 4) { name = name }, new UnityEngine.Rect(0, 0, 4, 4), new Vector2(.5f, .5f));
@@ -108,6 +126,9 @@ namespace Host
             switch (parts[0])
             {
                 case "quit": return false;
+                case "start": Boot.StartGame(); break;
+                case "menu": Menu.Show(); break;
+                case "runs": RunSelect.Show(); break;
                 case "talk":
                     Dialog.CurrentSpeakable = npc;
                     Dialog.OnDialogueStarted();
@@ -187,7 +208,9 @@ namespace Host
         public List<QuestFile> quests = new List<QuestFile>();
         public NpcFile npc = new NpcFile();
         public List<OptionsFile> options = new List<OptionsFile>();
+        public List<RunFile> runs = new List<RunFile>();
     }
+    class RunFile { public string name, place; }
     class ItemFile { public int id; public string name, description, flavor; public Dictionary<string, string> attributes; }
     class RecipeFile { public string name, makes; public int count = 1; public bool learned = true; public Dictionary<string, int> needs = new Dictionary<string, int>(); }
     class QuestFile { public string giver, item; public int amount; public float reward; }

@@ -27,5 +27,14 @@ namespace BetterUI.Tests
         }
 
         public string CfgPath => Path.Combine(Config, "local.sulfur.betterui.cfg");
+
+        /// <summary>A second session on the same config folder, with one section switched off in the file.</summary>
+        public Game Off(string section)
+        {
+            var cfg = File.ReadAllText(CfgPath);
+            int at = cfg.IndexOf("Enabled = true", cfg.IndexOf($"[{section}]"));
+            File.WriteAllText(CfgPath, cfg.Remove(at, 14).Insert(at, "Enabled = false"));
+            return new Game(Config);
+        }
     }
 }
