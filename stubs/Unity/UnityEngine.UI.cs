@@ -105,17 +105,13 @@ namespace UnityEngine.UI
 
         public static void ForceRebuildLayoutImmediate(RectTransform rt) => Run(rt);
 
+        /// <summary>At the end of a frame every layout under an active root is laid out again, as the engine does for
+        /// the layouts that changed.</summary>
         internal static void RebuildMarked()
         {
-            var now = marked.ToList();
             marked.Clear();
-            foreach (var rt in now)
-            {
-                if (!rt) continue;
-                var root = rt;
-                while (root.parent is RectTransform up && up.GetComponent<LayoutGroup>() != null) root = up;
-                Run(root);
-            }
+            foreach (var root in Object.all.OfType<GameObject>().Where(g => g.transform.parent == null && g.activeSelf).ToList())
+                Run((RectTransform)root.transform);
         }
 
         static void Run(RectTransform rt)
