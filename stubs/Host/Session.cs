@@ -168,15 +168,16 @@ namespace Host
             return true;
         }
 
-        /// <summary>Clicks the first active button named so, labelled so, or showing a picture of that name.</summary>
+        /// <summary>Clicks the first active button named so, labelled so, or showing a picture of that name; one that can
+        /// take the click comes before one that can't.</summary>
         void Click(string what)
         {
-            var button = Canvas.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == what
+            var matches = Canvas.GetComponentsInChildren<Button>().Where(b => b.name == what
                 || b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text == what)
-                || b.GetComponentsInChildren<Image>().Any(i => i.sprite != null && i.sprite.name == what));
-            if (button == null) { output.WriteLine($"no control: {what}"); return; }
-            bool blocked = button.GetComponentsInParentChain().Any(g => !g.interactable || !g.blocksRaycasts);
-            if (!button.interactable || blocked) { output.WriteLine($"not clickable: {what}"); return; }
+                || b.GetComponentsInChildren<Image>().Any(i => i.sprite != null && i.sprite.name == what)).ToList();
+            if (matches.Count == 0) { output.WriteLine($"no control: {what}"); return; }
+            var button = matches.FirstOrDefault(b => b.interactable && b.GetComponentsInParentChain().All(g => g.interactable && g.blocksRaycasts));
+            if (button == null) { output.WriteLine($"not clickable: {what}"); return; }
             button.onClick.Invoke();
         }
 
