@@ -9,7 +9,8 @@ namespace BetterUI.Tests
         [Fact]
         public void Main_menu_continues_the_last_run_and_shows_none_without_one()
         {
-            var g = new Game().Do("menu");
+            var g = new Game().Do("menu", "menu");
+            Assert.Single(g.S.Menu.transform.Cast<UnityEngine.Transform>(), t => t.name == "BetterUI_Continue");
             var place = g.S.Menu.transform.Find("BetterUI_Continue/Place").GetComponent<TMPro.TextMeshProUGUI>();
             Assert.Equal("Caves", place.text);
             g.Do("click Continue");

@@ -112,6 +112,31 @@ namespace BetterUI.Tests
         }
 
         [Fact]
+        public void The_amount_cooks_that_many_times_up_to_what_the_bag_allows()
+        {
+            // Skewer takes one Meat and the bag holds two, so the amount stops at 2.
+            var g = new Game().Do("enter", "click Next", "click Next");
+            Assert.Equal("2", Panel(g).Find("Cooking/Amount").GetComponent<TMPro.TextMeshProUGUI>().text);
+            g.Do("click Cook");
+            Assert.Equal((0, 4), (Count(g, "Meat"), Count(g, "Skewer")));
+        }
+
+        [Fact]
+        public void Variants_put_the_cookable_first_and_wrap_round()
+        {
+            var world = "{\"items\": [{\"id\": 1, \"name\": \"Fish\"}, {\"id\": 2, \"name\": \"Soup\"}], \"bag\": {\"Fish\": 1}, "
+                + "\"recipes\": [{\"name\": \"Big\", \"makes\": \"Soup\", \"count\": 3, \"needs\": {\"Fish\": 2}}, {\"name\": \"Small\", \"makes\": \"Soup\", \"needs\": {\"Fish\": 1}}]}";
+            var g = new Game(world: world).Do("enter");
+            var cook = Panel(g).Find("Cooking/Cook").GetComponent<Button>();
+            Assert.Equal("Soup", Title(g));
+            Assert.True(cook.interactable);
+            g.Do("click Prev");
+            Assert.Equal("2/2", Panel(g).Find("Cooking/Switch").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal("Soup  ×3", Title(g));
+            Assert.False(cook.interactable);
+        }
+
+        [Fact]
         public void A_workbench_keeps_its_stock_controls()
         {
             var g = new Game().Do("enter workbench");
