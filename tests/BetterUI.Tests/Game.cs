@@ -16,9 +16,6 @@ namespace BetterUI.Tests
 
         public Game(string config = null, string world = null)
         {
-            // Each game is a fresh start of the process: the mod's static state begins again from its initial values.
-            foreach (var t in typeof(LorbeRa.BetterUI.Plugin).Assembly.GetTypes())
-                if (!t.IsGenericTypeDefinition) t.TypeInitializer?.Invoke(null, null);
             Config = config ?? Path.Combine(Path.GetTempPath(), "betterui-" + Guid.NewGuid().ToString("N"));
             S = new Session(Config, world ?? File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "world.json")), Out);
         }

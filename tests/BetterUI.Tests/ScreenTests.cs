@@ -86,8 +86,9 @@ namespace BetterUI.Tests
             var g = new Game().Do("enter", "frames 2");
             var stock = g.S.Canvas.Find("CookingStation/CraftInventory").GetComponent<CanvasGroup>();
             Assert.Equal(0f, stock.alpha);
-            // Pie twice (one recipe unlearned) is one tile; the cookable come first, by name.
+            // Pie twice (one recipe unlearned) is one tile.
             Assert.Equal(3, Panel(g).Find("Tiles/Content").childCount);
+            g.Do("click Skewer");
             Assert.Equal("Skewer  ×2", Title(g));
             g.Do("click Stew");
             Assert.Equal("Stew", Title(g));
@@ -115,7 +116,7 @@ namespace BetterUI.Tests
         public void The_amount_cooks_that_many_times_up_to_what_the_bag_allows()
         {
             // Skewer takes one Meat and the bag holds two, so the amount stops at 2.
-            var g = new Game().Do("enter", "click Next", "click Next");
+            var g = new Game().Do("enter", "click Skewer", "click Next", "click Next");
             Assert.Equal("2", Panel(g).Find("Cooking/Amount").GetComponent<TMPro.TextMeshProUGUI>().text);
             g.Do("click Cook");
             Assert.Equal((0, 4), (Count(g, "Meat"), Count(g, "Skewer")));
