@@ -25,7 +25,7 @@ namespace LorbeRa.BetterUI
             {
                 var logo = Kit.Box(__instance.transform, "BetterUI_Logo", Color.black);
                 Kit.Fill(logo.rectTransform);
-                var art = Kit.Img(logo.transform, "Art", Kit.Sprite("Logo_Sulfur"), Color.white);
+                var art = Kit.Img(logo.transform, "Art", Kit.Sprite("Logo"), Color.white);
                 Kit.Place(art.rectTransform, new Vector2(.5f, .5f), Vector2.zero, new Vector2(900f, 300f));
                 __instance.StartCoroutine(Load(__instance, logo.gameObject));
                 return false;

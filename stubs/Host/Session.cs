@@ -101,7 +101,7 @@ namespace Host
             SaveSystem.loaded = null;
             foreach (var r in world.runs) SaveSystem.runs.Add(new RunSave { name = r.name, place = r.place, placePicture = Blank(r.place) });
             Blank("Icon_Bin");
-            Blank("Logo_Sulfur");
+            Blank("Logo");
             var menu = Prefab.Stretch("MainMenu", canvas);
             menu.SetAsFirstSibling();
             Menu = menu.gameObject.AddComponent<MainMenuScreen>();
