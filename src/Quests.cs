@@ -104,8 +104,8 @@ namespace LorbeRa.BetterUI
             var item = F<ItemDefinition>(node, "requirementItem");
             var amountText = F<TextMeshProUGUI>(node, "amountText");
             var need = 1;
-            // The needed amount is read from the card's own amount text.
-            if (amountText != null) int.TryParse(amountText.text, out need);
+            // The needed amount is read from the card's own amount text; an unreadable text keeps 1.
+            if (amountText != null && !int.TryParse(amountText.text, out need)) need = 1;
             // Without an item definition or a bag the count is 0.
             var have = item != null && bag != null ? bag.ItemCount(item.id) : 0;
             var done = have >= need;
@@ -118,8 +118,16 @@ namespace LorbeRa.BetterUI
             Kit.Fill(hor);
             var old = hor.Find("BetterUI_Tile");
             // A tile from an earlier pass is destroyed at once before a new one is built, so
-            // repopulating does not stack tiles.
-            if (old != null) UnityEngine.Object.DestroyImmediate(old.gameObject);
+            // repopulating does not stack tiles; the card's own parts moved into it go back to the
+            // row first, so they are not destroyed with it.
+            if (old != null)
+            {
+                foreach (var part in new Component[] { F<Image>(node, "characterPortrait"), F<Image>(node, "questItemImage"), amountText, F<TextMeshProUGUI>(node, "rewardText") })
+                    if (part != null) part.transform.SetParent(hor, false);
+                foreach (var i in old.GetComponentsInChildren<Image>(true))
+                    if (i.gameObject.name == "Stamp") i.transform.SetParent(hor, false);
+                UnityEngine.Object.DestroyImmediate(old.gameObject);
+            }
             var tile = Kit.Fill(Kit.Rect("BetterUI_Tile", hor));
             // First sibling draws the tile under the card's other children, such as the selection
             // graphic moved to the end below.

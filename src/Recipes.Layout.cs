@@ -39,8 +39,8 @@ namespace LorbeRa.BetterUI
         static RecipeListItemVariant cooker;
         static Transform hidden;
         /// <summary>
-        /// chosen is the selected item; variant indexes Variants() and is wrapped by Show; amount
-        /// is kept at least 1.
+        /// chosen is the selected item; variant indexes Variants() as Show drew them in drawn, and
+        /// is wrapped by Show; amount is kept at least 1.
         /// </summary>
         static ItemId chosen;
         static ItemId cardShown;

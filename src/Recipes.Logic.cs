@@ -35,6 +35,10 @@ namespace LorbeRa.BetterUI
         /// rebuilding them.
         /// </summary>
         static readonly List<(ItemId, Image, Image, Image)> tileRefs = new List<(ItemId, Image, Image, Image)>();
+        /// <summary>
+        /// The chosen item's variants in the order Show drew them last, which variant indexes.
+        /// </summary>
+        static List<RecipeData> drawn = new List<RecipeData>();
 
         static List<RecipeData> All()
         {
@@ -158,6 +162,10 @@ namespace LorbeRa.BetterUI
             // Wraps variant into 0..count-1 in both directions: with 3 variants, -1 becomes (-1 %
             // 3 + 3) % 3 = 2, and 3 becomes 0.
             if (any) variant = (variant % variants.Count + variants.Count) % variants.Count;
+            // variant counts in the order drawn last; when cooking or the bag re-sorts the
+            // variants, the recipe it pointed at stays selected.
+            if (any && variant < drawn.Count && variants.Contains(drawn[variant])) variant = variants.IndexOf(drawn[variant]);
+            drawn = variants;
             switchText.text = any ? $"{variant + 1}/{variants.Count}" : "";
             prevBtn.gameObject.SetActive(variants.Count > 1);
             nextBtn.gameObject.SetActive(variants.Count > 1);
@@ -273,7 +281,8 @@ namespace LorbeRa.BetterUI
         {
             try
             {
-                var variants = Variants();
+                // The recipe shown is the one cooked, even if the bag changed since it was drawn.
+                var variants = drawn;
                 if (variants.Count == 0) return;
                 var r = variants[variant];
                 // Created on the first cook under the inactive hidden container and reused

@@ -67,6 +67,11 @@ namespace BetterUI.Tests
             Assert.Same(nodes[0], table[0, 0]);
             Assert.Same(nodes[1], table[1, 0]);
             Assert.Equal(new Vector2Int(1, 0), nodes[1].navigationPosition);
+            // Filled again on the same cards, each keeps one tile with the card's own parts.
+            AccessTools.Method(typeof(LorbeRa.BetterUI.Plugin).Assembly.GetType("LorbeRa.BetterUI.Quests"), "Populate_Postfix").Invoke(null, new object[] { tab });
+            Assert.Equal(new[] { "Hilda", "Ulla" }, nodes.Select(Giver));
+            Assert.Single(nodes[1].transform.Find("Horisontal").Cast<Transform>());
+            Assert.Equal("3", nodes[1].transform.Find("Horisontal/BetterUI_Tile/Item/Amount").GetComponent<TextMeshProUGUI>().text);
         }
     }
 }
