@@ -90,7 +90,7 @@ namespace LorbeRa.BetterUI
             var old = panelRt.rect.size;
             // 72 units lower, keeping the current anchors.
             panelRt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, old.y - 72);
-            panelRt.anchoredPosition += new Vector2(80, 0);
+            panelRt.anchoredPosition += new Vector2(ShiftX, 0);
             ModPlugin.InfoOnce("options panel", $"Options panel {old} -> {panelRt.rect.size}, " +
                 $"anchors {panelRt.anchorMin}-{panelRt.anchorMax}");
         }
@@ -175,8 +175,8 @@ namespace LorbeRa.BetterUI
             // Clicking does the same as the screen's cancel input.
             button.onClick.AddListener(() => os.HandleCancel());
             // The relay shows the outline while the pointer is over the control.
-            var bl = rt.gameObject.AddComponent<BackButton>();
-            bl.outline = outline;
+            var relay = rt.gameObject.AddComponent<BackButton>();
+            relay.outline = outline;
         }
 
         // ============================================================= main menu behind it
@@ -204,10 +204,10 @@ namespace LorbeRa.BetterUI
                 // Example: a 1200 wide viewport with left padding 40 gives right padding 1200 -
                 // 940 - 40 = 220; a viewport narrower than 980 gives 0 rather than a negative
                 // padding.
-                var center = Mathf.Max(0, Mathf.RoundToInt(rt.rect.width - RowW - vlg.padding.left));
+                var padRight = Mathf.Max(0, Mathf.RoundToInt(rt.rect.width - RowW - vlg.padding.left));
                 // Written and rebuilt only on change, since Rows runs up to three times per
                 // opening or tab change.
-                if (vlg.padding.right != center) { vlg.padding.right = (int)center; LayoutRebuilder.MarkLayoutForRebuild((RectTransform)content); }
+                if (vlg.padding.right != padRight) { vlg.padding.right = padRight; LayoutRebuilder.MarkLayoutForRebuild((RectTransform)content); }
             }
 
             foreach (Transform row in content)
