@@ -149,10 +149,10 @@ internal static class Talk
             // labelled option is Quest keeps its layout.
             var isNpc=spk!=null&&spk.unit is PerfectRandom.Sulfur.Core.Units.Npc&&(node!=null&&node==hub||kinds.Count>=2);
             owner=__instance;
-            var noun=F<GameObject>(__instance,"playerDialog");
-            var rival=F<GameObject>(__instance,"characterDialog");
-            if(noun==null)return; var box=(RectTransform)noun.transform;
-            var layout=noun.GetComponent<VerticalLayoutGroup>();
+            var playerDialog=F<GameObject>(__instance,"playerDialog");
+            var characterDialog=F<GameObject>(__instance,"characterDialog");
+            if(playerDialog==null)return; var box=(RectTransform)playerDialog.transform;
+            var layout=playerDialog.GetComponent<VerticalLayoutGroup>();
             if(padRight<0&&layout!=null)padRight=layout.padding.right;
             // Built again when the game swaps the choice box, because the old column and divider
             // belong to the previous parent.
@@ -207,7 +207,7 @@ internal static class Talk
             // The character's dialog box gets the same width, so both boxes stay aligned.
             float size=any?Wide:Normal;
             box.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal,size);
-            if(rival!=null)((RectTransform)rival.transform).SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal,size);
+            if(characterDialog!=null)((RectTransform)characterDialog.transform).SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal,size);
             if(layout!=null)layout.padding.right=padRight;
             // The column is rebuilt now so Size reads its real height.
             LayoutRebuilder.ForceRebuildLayoutImmediate(column);
@@ -227,16 +227,16 @@ internal static class Talk
     {
         if(current==null)return;
         var box=current;
-        var full=box.GetComponent<VerticalLayoutGroup>();
+        var layout=box.GetComponent<VerticalLayoutGroup>();
         // Requires a prior Choice_Postfix that captured padding, since the spacer and divider
         // maths use it.
-        if(full==null||padBottom<0)return;
+        if(layout==null||padBottom<0)return;
         bool multi=column!=null&&column.gameObject.activeSelf;
         // Force-expand is turned off so the preferred widths set below are honoured.
-        if(full.childForceExpandWidth){full.childForceExpandWidth=false;LayoutRebuilder.MarkLayoutForRebuild(box);}
+        if(layout.childForceExpandWidth){layout.childForceExpandWidth=false;LayoutRebuilder.MarkLayoutForRebuild(box);}
         // 402 covers the column's 400 plus the 2-unit divider. A 1060-wide box leaves 658 for
         // options, and the leave row keeps the full 1060.
-        float viewW=box.rect.width, w=viewW-(multi?402f:0f), natural=0f,h1=0f; int rows=0;
+        float viewW=box.rect.width, w=viewW-(multi?Col+Line:0f), natural=0f,h1=0f; int rows=0;
         foreach(Transform c in box)
         {
             if(!c.gameObject.activeSelf) continue;
@@ -266,31 +266,31 @@ internal static class Talk
             natural+=r.rect.height; rows++;
         }
         // natural is the stacked height of the non-leave rows, including the gaps between them.
-        if(rows>1)natural+=full.spacing*(rows-1);
+        if(rows>1)natural+=layout.spacing*(rows-1);
         if(questItems!=null&&h1>1f)
         {
             // For example, spacing 10 and a first row 72 tall give a strip of 82.
-            var qrow=questItems.GetComponent<LayoutElement>(); float qsize=full.spacing+h1;
+            var qrow=questItems.GetComponent<LayoutElement>(); float qsize=layout.spacing+h1;
             if(Mathf.Abs(qrow.preferredHeight-qsize)>.5f)
             {qrow.preferredHeight=qrow.minHeight=qsize; LayoutRebuilder.MarkLayoutForRebuild(column);}
         }
         // The spacer is needed only when the column is taller than the options beside it.
-        bool show= multi && column.rect.height-full.padding.top-natural > 0.5f;
+        bool show= multi && column.rect.height-layout.padding.top-natural > 0.5f;
         if(spacer!=null)
         {
             // One spacing is subtracted because the spacer adds a gap of its own. With a column of
             // 500, top padding 20, rows of 300 and spacing 10, the fill is 170.
-            float fill=Mathf.Max(0,column.rect.height-full.padding.top-natural-full.spacing);
-            var sel=spacer.GetComponent<LayoutElement>();
+            float fill=Mathf.Max(0,column.rect.height-layout.padding.top-natural-layout.spacing);
+            var spacerLe=spacer.GetComponent<LayoutElement>();
             if(spacer.gameObject.activeSelf!=show){spacer.gameObject.SetActive(show);LayoutRebuilder.MarkLayoutForRebuild(box);}
-            if(show&&(Mathf.Abs(sel.preferredHeight-fill)>.5f||Mathf.Abs(spacer.rect.height-fill)>.5f))
-                {sel.preferredHeight=sel.minHeight=fill; spacer.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical,fill); LayoutRebuilder.MarkLayoutForRebuild(box);}
+            if(show&&(Mathf.Abs(spacerLe.preferredHeight-fill)>.5f||Mathf.Abs(spacer.rect.height-fill)>.5f))
+                {spacerLe.preferredHeight=spacerLe.minHeight=fill; spacer.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical,fill); LayoutRebuilder.MarkLayoutForRebuild(box);}
         }
         // Without a leave row the divider stops 22 from the bottom. Otherwise it ends half a gap
         // above the leave row, for example 20 + 60 + 5 = 85.
-        float bot= leaveBtn==null?22f:padBottom+((RectTransform)leaveBtn.transform).rect.height+full.spacing/2;
+        float bot= leaveBtn==null?22f:padBottom+((RectTransform)leaveBtn.transform).rect.height+layout.spacing/2;
         if(Mathf.Abs(divider.offsetMin.y-bot)>.5f)
-            divider.offsetMin=new Vector2(-402,bot);
+            divider.offsetMin=new Vector2(-(Col+Line),bot);
     }
 
     /// <summary>
@@ -335,7 +335,7 @@ internal static class Talk
         line.gameObject.AddComponent<LayoutElement>().ignoreLayout=true;
         divider=line.rectTransform;
         divider.anchorMin=new Vector2(1,0); divider.anchorMax=new Vector2(1,1); divider.pivot=new Vector2(1,.5f);
-        divider.offsetMin=new Vector2(-402,22); divider.offsetMax=new Vector2(-400,-22);
+        divider.offsetMin=new Vector2(-(Col+Line),22); divider.offsetMax=new Vector2(-Col,-22);
     }
 
     /// <summary>
@@ -366,7 +366,7 @@ internal static class Talk
         stack.childControlHeight=true; stack.childControlWidth=true; stack.childForceExpandHeight=false;
         stack.spacing=0; stack.padding=new RectOffset(0,0,0,0);
         // Clicking anywhere on the card does the same as clicking this line.
-        var card0=row.gameObject.AddComponent<Image>(); card0.color=new Color(0,0,0,0);
+        var cardImage=row.gameObject.AddComponent<Image>(); cardImage.color=new Color(0,0,0,0);
         var cardBtn=row.gameObject.AddComponent<Button>(); cardBtn.transition=Selectable.Transition.None;
         // The invisible image gives the card a raycast target, and the card's click forwards to
         // the moved quest button.
@@ -376,19 +376,19 @@ internal static class Talk
         if(ready&&mtext!=null)mtext.color=Color.white;
 
         // Stamp icon and reward amount are right-aligned inside the button and ignore its layout.
-        var st=Kit.Rect("Reward",b.transform);
-        st.gameObject.AddComponent<LayoutElement>().ignoreLayout=true;
-        Kit.Place(st,new Vector2(1,.5f),new Vector2(-30,0),new Vector2(110,40),new Vector2(1,.5f));
-        Kit.Place(Kit.Img(st,"Stamp",Kit.Sprite("Currency_Stamp"),Color.white).rectTransform,new Vector2(1,.5f),Vector2.zero,new Vector2(30,30),new Vector2(1,.5f));
-        Kit.Place(Kit.Text(st,"N",reward.ToString(),"Fredoka-SemiBold SDF",24,Kit.Amber,
+        var rewardRt=Kit.Rect("Reward",b.transform);
+        rewardRt.gameObject.AddComponent<LayoutElement>().ignoreLayout=true;
+        Kit.Place(rewardRt,new Vector2(1,.5f),new Vector2(-30,0),new Vector2(110,40),new Vector2(1,.5f));
+        Kit.Place(Kit.Img(rewardRt,"Stamp",Kit.Sprite("Currency_Stamp"),Color.white).rectTransform,new Vector2(1,.5f),Vector2.zero,new Vector2(30,30),new Vector2(1,.5f));
+        Kit.Place(Kit.Text(rewardRt,"N",reward.ToString(),"Fredoka-SemiBold SDF",24,Kit.Amber,
                      TMPro.TextAlignmentOptions.Right|TMPro.TextAlignmentOptions.Midline).rectTransform,
                  new Vector2(1,.5f),new Vector2(-38,0),new Vector2(70,40),new Vector2(1,.5f));
 
         var strip=Kit.Rect("Items",row);
-        var grid=strip.gameObject.AddComponent<HorizontalLayoutGroup>();
-        grid.spacing=8; grid.childControlWidth=false; grid.childControlHeight=false;
-        grid.childForceExpandWidth=false; grid.childForceExpandHeight=false;
-        grid.padding=new RectOffset(63,0,10,0); grid.childAlignment=TextAnchor.MiddleLeft;
+        var stripLayout=strip.gameObject.AddComponent<HorizontalLayoutGroup>();
+        stripLayout.spacing=8; stripLayout.childControlWidth=false; stripLayout.childControlHeight=false;
+        stripLayout.childForceExpandWidth=false; stripLayout.childForceExpandHeight=false;
+        stripLayout.padding=new RectOffset(63,0,10,0); stripLayout.childAlignment=TextAnchor.MiddleLeft;
         var sle=strip.gameObject.AddComponent<LayoutElement>(); sle.preferredHeight=sle.minHeight=82.7f;
         // Stored so Size can match the strip height to an option row.
         questItems=strip;
