@@ -24,10 +24,10 @@ namespace LorbeRa.BetterUI
     {
         const int Cols = 7;
         /// <summary>
-        /// W is a tile's width, Face the portrait height, Square the item slot height, and Pay sets
-        /// the amount text's width as Pay + 6.
+        /// W is a tile's width, Face the portrait height, Square the item slot height, and AmountW
+        /// sets the amount text's width as AmountW + 6.
         /// </summary>
-        const float W = 86f, Face = 76f, Square = 80f, Pay = 34f;
+        const float W = 86f, Face = 76f, Square = 80f, AmountW = 34f;
 
         internal static void Apply()
         {
@@ -165,19 +165,19 @@ namespace LorbeRa.BetterUI
                 fr.offsetMax = new Vector2(-2f, done ? -2f : 0f);
                 fill.transform.SetSiblingIndex(1);
             }
-            var shown = F<Image>(node, "questItemImage");
-            if (shown != null)
+            var itemImage = F<Image>(node, "questItemImage");
+            if (itemImage != null)
             {
-                shown.transform.SetParent(slotFrame.transform, false);
+                itemImage.transform.SetParent(slotFrame.transform, false);
                 // The item image takes 74 % of the slot each way, about 64 by 59.
-                Kit.Place(shown.rectTransform, new Vector2(.5f, .5f), Vector2.zero, new Vector2(W * .74f, Square * .74f));
-                shown.preserveAspect = true;
-                shown.transform.SetAsLastSibling();
+                Kit.Place(itemImage.rectTransform, new Vector2(.5f, .5f), Vector2.zero, new Vector2(W * .74f, Square * .74f));
+                itemImage.preserveAspect = true;
+                itemImage.transform.SetAsLastSibling();
             }
             if (amountText != null)
             {
                 amountText.transform.SetParent(slotFrame.transform, false);
-                Kit.Place(amountText.rectTransform, new Vector2(1, 0), new Vector2(-6, 0), new Vector2(Pay + 6f, 28), new Vector2(1, 0));
+                Kit.Place(amountText.rectTransform, new Vector2(1, 0), new Vector2(-6, 0), new Vector2(AmountW + 6f, 28), new Vector2(1, 0));
                 amountText.alignment = TextAlignmentOptions.BottomRight;
                 amountText.fontSize = 22;
                 amountText.color = Color.white;
@@ -207,8 +207,8 @@ namespace LorbeRa.BetterUI
                     new Vector2(22, 22), new Vector2(0, 0));
             }
             // The selection graphic on top of everything, a little outside the card.
-            var shade = F<Image>(node, "selectedGraphic");
-            if (shade != null) { Kit.Fill(shade.rectTransform, -5); shade.transform.SetAsLastSibling(); }
+            var selection = F<Image>(node, "selectedGraphic");
+            if (selection != null) { Kit.Fill(selection.rectTransform, -5); selection.transform.SetAsLastSibling(); }
             // Read by the sort in Populate_Postfix.
             return done;
         }
