@@ -85,10 +85,10 @@ namespace LorbeRa.BetterUI
             // Items with no asset are dropped; the rest are sorted with craftable items first,
             // then by display name.
             var ids = known.Keys
-                .Select(id => (id, AssetAccess.GetAsset(id)))
-                .Where(x => x.Item2 != null)
-                .OrderByDescending(x => Craftable(x.Item1))
-                .ThenBy(x => x.Item2.LocalizedDisplayName)
+                .Select(id => (id, def: AssetAccess.GetAsset(id)))
+                .Where(x => x.def != null)
+                .OrderByDescending(x => Craftable(x.id))
+                .ThenBy(x => x.def.LocalizedDisplayName)
                 .ToList();
             var gridLayout = tiles.GetComponent<GridLayoutGroup>();
             gridLayout.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
@@ -107,7 +107,7 @@ namespace LorbeRa.BetterUI
                 Kit.Fill(fill.rectTransform, 2f);
                 fill.transform.SetAsFirstSibling();
                 var pic = Kit.Img(frame.transform, "Item", def.artwork, Color.white);
-                Kit.Fill(pic.GetComponent<RectTransform>(), 6.4f);
+                Kit.Fill(pic.rectTransform, 6.4f);
                 var button = frame.gameObject.AddComponent<Button>();
                 button.transition = Selectable.Transition.None;
                 // Copied into a local so each tile's listener keeps its own id.
@@ -126,7 +126,7 @@ namespace LorbeRa.BetterUI
             // is a craftable one whenever any exist.
             if (!known.ContainsKey(chosen) && ids.Count > 0)
             {
-                chosen = ids[0].Item1;
+                chosen = ids[0].id;
                 variant = 0;
                 amount = 1;
             }
@@ -144,7 +144,7 @@ namespace LorbeRa.BetterUI
 
         static void Show()
         {
-            foreach (var (id, frame, art, panel) in tileRefs)
+            foreach (var (id, frame, art, fill) in tileRefs)
             {
                 // A craftable or selected tile gets a full amber frame, others 40%; the fill is
                 // amber, stronger when selected, only for craftable items, and the artwork is
@@ -152,7 +152,7 @@ namespace LorbeRa.BetterUI
                 bool craftable = Craftable(id), selected = id.Equals(chosen);
                 frame.color = (selected || craftable) ? Kit.Amber
                     : new Color(Kit.Amber.r, Kit.Amber.g, Kit.Amber.b, 0.4f);
-                panel.color = craftable
+                fill.color = craftable
                     ? new Color(Kit.Amber.r, Kit.Amber.g, Kit.Amber.b, selected ? 0.45f : 0.13f)
                     : new Color(0f, 0f, 0f, 0.35f);
                 art.color = craftable ? Color.white : new Color(1f, 1f, 1f, 0.35f);
@@ -193,7 +193,7 @@ namespace LorbeRa.BetterUI
                     bg.transform.SetAsFirstSibling();
                     var pic = Kit.Img(cell, "Item", def != null ? def.artwork : null,
                         enough ? Color.white : new Color(1f, 1f, 1f, 0.35f));
-                    Kit.Fill(pic.GetComponent<RectTransform>(), 6f);
+                    Kit.Fill(pic.rectTransform, 6f);
                     // A count label appears only when more than one is required.
                     if (req > 1)
                     {
@@ -282,9 +282,8 @@ namespace LorbeRa.BetterUI
             try
             {
                 // The recipe shown is the one cooked, even if the bag changed since it was drawn.
-                var variants = drawn;
-                if (variants.Count == 0) return;
-                var r = variants[variant];
+                if (drawn.Count == 0) return;
+                var r = drawn[variant];
                 // Created on the first cook under the inactive hidden container and reused
                 // afterwards; SetToRecipe points it at the current recipe and station each time.
                 if (cooker == null)

@@ -78,10 +78,10 @@ namespace LorbeRa.BetterUI
                 Mute(F<RectTransform>(__instance, "buttonContainer").gameObject);
 
                 // The panel lives on the root canvas, not inside the station's window.
-                var cooking = cookingInventory.GetComponentInParent<Canvas>().rootCanvas.transform;
+                var root = cookingInventory.GetComponentInParent<Canvas>().rootCanvas.transform;
                 // Built on first use, and rebuilt when the root canvas differs from the panel's
                 // current parent; otherwise the existing panel is reused.
-                if (panel == null || panel.parent != cooking) Build(cooking);
+                if (panel == null || panel.parent != root) Build(root);
                 panel.gameObject.SetActive(true);
                 Place();
                 // Resetting the shown card id forces Card to rebuild its text on this visit, even
@@ -138,17 +138,17 @@ namespace LorbeRa.BetterUI
         // tile to its right and reaching to just short of the canvas edge.
         static void Place()
         {
-            var cs = Bag != null ? Bag.GetComponent<RectTransform>() : null;
+            var bagRt = Bag != null ? Bag.GetComponent<RectTransform>() : null;
             var canvasRt = (RectTransform)panel.parent;
             // These values apply only when the backpack grid is missing; every value is in the
             // canvas's local space, measured from its centre.
             float top = 334f, bottom = -242f, left = 8f, right = 0f;
-            if (cs != null)
+            if (bagRt != null)
             {
                 var c = new Vector3[4];
                 // GetWorldCorners fills bottom-left, top-left, top-right, bottom-right, so c[0]
                 // and c[2] are opposite corners; both are converted into the canvas's local space.
-                cs.GetWorldCorners(c);
+                bagRt.GetWorldCorners(c);
                 var bl = canvasRt.InverseTransformPoint(c[0]);
                 var tr = canvasRt.InverseTransformPoint(c[2]);
                 top = tr.y;
@@ -258,7 +258,7 @@ namespace LorbeRa.BetterUI
             // the 32-tall bar.
             Kit.Place(cardPic, new Vector2(0f, 1f), new Vector2(10f, -42f), new Vector2(Tile, Tile),
                 new Vector2(0f, 1f));
-            cardImage = Kit.Img(cardPic, "Item", null, Color.white).GetComponent<Image>();
+            cardImage = Kit.Img(cardPic, "Item", null, Color.white);
             Kit.Fill(cardImage.rectTransform, 6f);
             cardText = Kit.Text(cardBox, "Text", "", "Fredoka-SemiBold SDF", 14f, Color.white,
                 TextAlignmentOptions.TopLeft);
@@ -281,7 +281,7 @@ namespace LorbeRa.BetterUI
             cookArea.anchorMax = new Vector2(1f, 0f);
             cookArea.pivot = new Vector2(0f, 0f);
             // Starts 24 units right of the card, spans the rest of the width, and is LowH tall.
-            cookArea.offsetMin = new Vector2(CardW + 24f, 0f);
+            cookArea.offsetMin = new Vector2(CardW + Side, 0f);
             cookArea.offsetMax = new Vector2(0f, LowH);
             var ingredients = Kit.Text(cookArea, "Ingredients", "Ingredients", "Merriweather-Regular SDF", 20f,
                 Kit.Amber, TextAlignmentOptions.Left);
@@ -412,7 +412,7 @@ namespace LorbeRa.BetterUI
             // The transparent background gives the whole button a click area, while the tint
             // targets only the triangle.
             bg.color = new Color(0f, 0f, 0f, 0f);
-            var tri = Kit.Img(go, "T", Kit.Triangle(left), Kit.Amber).GetComponent<Image>();
+            var tri = Kit.Img(go, "T", Kit.Triangle(left), Kit.Amber);
             Kit.Place(tri.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(11f, 16f));
             var button = go.gameObject.AddComponent<Button>();
             button.targetGraphic = tri;
